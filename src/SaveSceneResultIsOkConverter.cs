@@ -1,33 +1,37 @@
-using SolverenViewer3DDentalProcessorControls;
-
-namespace ZenroRix;
-
-public static class SaveSceneResultIsOkConverter
+namespace ZenroRix
 {
-    public static bool AllowContinue(this SaveSceneResult value)
+    /// <summary>
+    /// allow continue due to enum SaveSceneResult
+    /// </summary>
+    public static class SaveSceneResultIsOkConverter
     {
-        // Errors and both logout outcomes block continuing, as does any value not listed here.
-        return value switch
+        /// <summary>
+        /// Check for allow continue to next or previous jaw
+        /// </summary>
+        public static bool AllowContinue(this SaveSceneResult value)
         {
-            SaveSceneResult.SceneWasSaved => true,
-            SaveSceneResult.SceneWasNotSavedBecauseUserDoesNotWantToSave => true,
-            SaveSceneResult.SceneWasNotSavedBecauseCurrentJawOrSceneIsEmpty => true,
-            SaveSceneResult.SceneWasNotSavedDueToError => false,
-            SaveSceneResult.LogOutWasCompletedSuccessfully => false,
-            SaveSceneResult.LogOutWasNotCompletedSuccessfully => false,
-            SaveSceneResult.CannotSaveDueToDemoOrViewOnlyMode => true,
-            _ => false,
-        };
-    }
-
-    public static bool AllowContinue(this SaveSceneResult? value)
-    {
-        // A missing result is treated as nothing blocking, so work may go on.
-        if(value is null)
-        {
-            return true;
+            switch (value)
+            {
+                case SaveSceneResult.SceneWasNotSavedBecauseUserDoesNotWantToSave:
+                case SaveSceneResult.SceneWasSaved:
+                case SaveSceneResult.SceneWasNotSavedBecauseCurrentJawOrSceneIsEmpty:
+                case SaveSceneResult.CannotSaveDueToDemoOrViewOnlyMode:
+                    return true;
+                // Any other result, including values added to the enum later, blocks moving on.
+                default:
+                    return false;
+            }
         }
 
-        return AllowContinue(value.Value);
+        /// <summary>
+        /// Check for allow continue to next or previous jaw
+        /// </summary>
+        public static bool AllowContinue(this SaveSceneResult? value)
+        {
+            // A null result counts as permission to continue, so callers that produced no save
+            // result never block moving to the next or previous jaw.
+            if (!value.HasValue) return true;
+            return value.Value.AllowContinue();
+        }
     }
 }
