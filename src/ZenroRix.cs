@@ -971,8 +971,7 @@ namespace ZenroRix
                                         ErrorReporting.AddSessionEvent("SceneFileFromOtherOEMSystemIncompatibilityWarning(sceneFile=" + filename + ", cid0=" + sceneCustomerId + ", cid1=" + Viewer.CustomerID + @",cname0=" + sceneCustomerName + ", cname1=" + Viewer.Customer + " )");
 
                                         // When loading from another OEM is not allowed, the box is
-                                        // shown but the load still continues, because there is no
-                                        // return here.
+                                        // shown and the load stops, as it does on Cancel below.
                                         if (!DentalData.Config.ApplicationSettings
                                             .LoadSceneSceneFileFromOtherOEMSystemAllowed)
                                         {
@@ -986,6 +985,7 @@ namespace ZenroRix
                                                     "SceneFileFromOtherOEMSystemIncompatibilityWarningTitle"],
                                                 MessageBoxButton.OK,
                                                 MessageBoxImage.Hand);
+                                            return null;
                                         }
                                         else
                                         {
@@ -1238,9 +1238,9 @@ namespace ZenroRix
                                             else if (RenderEffectProvider.TruSmileSupported)
                                                 ErrorReporting.AddSessionEvent("SceneWasSavedWithTruSmileDisabled");
                                         }
-                                        // The event is added when the error flag is null or false,
-                                        // because the test is "not true".
-                                        if (sf._jaw != null && sf._jaw.ErrorReportingExceptionOccured != true)
+                                        // The event is added only when the loaded error flag is
+                                        // active (true).
+                                        if (sf._jaw != null && sf._jaw.ErrorReportingExceptionOccured == true)
                                         {
                                             ErrorReporting.AddSessionEvent("LoadedSceneJawErrorFlag(active flag was loaded)");
                                         }
