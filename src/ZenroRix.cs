@@ -794,7 +794,7 @@ namespace ZenroRix
 
             var cryptoExtension = Config.ApplicationSettings.CryptoMeshSaveExtension;
             if (!string.IsNullOrEmpty(cryptoExtension))
-                meshFilter = cryptoExtension + "|" + cryptoExtension + "|" + meshFilter;
+                meshFilter = cryptoExtension + "|*" + cryptoExtension + "|" + meshFilter;
 
             // Filter order: 1 = scene, then crypto if configured, then STL, OFF and OBJ. HTML is
             // added last when it is allowed.
