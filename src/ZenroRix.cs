@@ -1454,7 +1454,7 @@ namespace ZenroRix
                                 m = e.Reason;
                             if (!string.IsNullOrWhiteSpace(e.LoadViewerCustomerName) && e.Reason == "InvalidProductSerialization")
                                 m += " " +
-                                     ConfigBase.Translation.StringFormat("SceneFileFromOtherOEMSystemIncompatibilityError", e.LoadViewerCustomerName, Viewer.CustomerID, e.LoadDentalBaseCustomerID ?? -1, Viewer.Customer);
+                                     ConfigBase.Translation.StringFormat("SceneFileFromOtherOEMSystemIncompatibilityError", e.LoadDentalBaseCustomerID ?? -1, Viewer.CustomerID, e.LoadViewerCustomerName, Viewer.Customer);
                             if (e.Reason == "InvalidProductSerializationVersion")
                                 m += ConfigBase.Translation.StringFormat(
                                     "SaveSceneVersionLoadedFileIncompatibleError",
