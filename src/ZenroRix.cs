@@ -1216,7 +1216,7 @@ namespace ZenroRix
                                     if (sf.UnknownConstructionParamTypeToNameMapDeserializationInfos != null && sf.UnknownConstructionParamTypeToNameMapDeserializationInfos.Length > 0)
                                     {
                                         ErrorReporting.AddSessionEvent("LoadedSceneUnknownConstructionParam(" +
-                                                                       sf.UnknownConstructionParamTypeToNameMapDeserializationInfos + ")");
+                                                                       string.Join(", ", sf.UnknownConstructionParamTypeToNameMapDeserializationInfos) + ")");
                                     }
 
                                     if (dentalProjectSoftwareVersionViolated)
