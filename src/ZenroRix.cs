@@ -1709,9 +1709,9 @@ namespace ZenroRix
                             return null;
                         if (loadDentalProject == MessageBoxResult.Yes)
                         {
-                            // The import lines are thrown away here. Errors reported through them
-                            // are not shown, unlike in project import.
-                            await asyncAwaitHelper.callFuncAsync(() =>
+                            // Errors reported through the import lines and missing meshes are
+                            // shown, as in project import.
+                            var outputOrErrorLines = await asyncAwaitHelper.callFuncAsync(() =>
                                 {
                                     using (new HourGlassHolder())
                                     {
@@ -1726,6 +1726,10 @@ namespace ZenroRix
                                         return importLines;
                                     }
                                 });
+                            bool anyErrorOccured = false;
+                            var missingMeshsURest = DentalHelperLib.DentalProjectLoadingHelper.GetMissingMeshsConsideringImplantPlanningMode(Jaw, Jaw.MissingMeshsUpperjaw, false);
+                            var missingMeshsLRest = DentalHelperLib.DentalProjectLoadingHelper.GetMissingMeshsConsideringImplantPlanningMode(Jaw, Jaw.MissingMeshsLowerjaw, false);
+                            DentalHelperLib.DentalProjectLoadingHelper.ShowProjectLoadErrorsAndLoadMissingMeshes(MainWindow, Scene, Jaw, ref anyErrorOccured, outputOrErrorLines, missingMeshsLRest, missingMeshsURest, assumeDisabledGUI: false);
                         }
                     }
 
