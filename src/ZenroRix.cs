@@ -903,8 +903,8 @@ namespace ZenroRix
                 }
                 if (string.IsNullOrWhiteSpace(filename))
                     return null;
-                // A path that was given but does not exist throws FileNotFoundException. It is
-                // caught and shown by the generic handler below.
+                // A path that was given but does not exist throws FileNotFoundException to the
+                // caller, because this check lies before the handlers below.
                 if (!File.Exists(filename))
                     throw new FileNotFoundException(filename);
 
