@@ -395,7 +395,7 @@ namespace ZenroRix
         public static SaveSceneResult SaveSceneWithFileName(string filename, Viewer viewer, string productName, SaveSceneFlags flags = SaveSceneFlags.None, bool AllowHTMLExport = false)
         {
             // Null when the viewer is not a Scene. The merge branch below then dereferences it.
-            var scene = (viewer as Scene);
+            var scene = viewer as Scene;
             // The jaw is created before the filename check, so even an invalid call allocates a
             // temporary jaw.
             var jaw = CreateJaw();
@@ -449,11 +449,11 @@ namespace ZenroRix
                         float? sceneVersion = Config.ApplicationSettings.SaveSceneVersion;
                         if (isAutoSaveSceneMode)
                         {
-                            float? autoSafeSceneVersion = Config.ApplicationSettings.AutoSaveSceneVersion;
+                            float? autoSaveSceneVersion = Config.ApplicationSettings.AutoSaveSceneVersion;
                             // An auto-save version that is null, NaN, 0 or negative is ignored.
                             // The float is widened to double for the NaN check.
-                            if (autoSafeSceneVersion != null && !double.IsNaN(autoSafeSceneVersion.Value) && autoSafeSceneVersion.Value > 0)
-                                sceneVersion = autoSafeSceneVersion;
+                            if (autoSaveSceneVersion != null && !double.IsNaN(autoSaveSceneVersion.Value) && autoSaveSceneVersion.Value > 0)
+                                sceneVersion = autoSaveSceneVersion;
                         }
 
                         using (new HourGlassHolder())
@@ -475,7 +475,7 @@ namespace ZenroRix
                         if (mbresult != MessageBoxResult.Cancel)
                         {
                             var writeOnlyVisibleObjects = (mbresult == MessageBoxResult.Yes);
-                            var viewerObjects = (viewer as Scene).ViewerObjects;
+                            var viewerObjects = scene.ViewerObjects;
                             List<ViewerObject> toSave = new List<ViewerObject>();
                             bool cryptoMeshWasAdded = false;
                             string skippedFilesNames = "";
@@ -640,7 +640,7 @@ namespace ZenroRix
                 catch (Exception e)
                 {
                     ErrorReporting.HandleException(e);
-                    SolverenMessageBox.Show(string.Concat(e));
+                    SolverenMessageBox.Show(e.ToString());
                     return SaveSceneResult.SceneWasNotSavedDueToError;
                 }
             }
