@@ -844,12 +844,9 @@ namespace ZenroRix
             List<Object> ret = new List<object>();
 
             // probably not required, but the pixel provider binds to these import dlls
-            var toothAct = new DumpDentalDataProcessor();
-            ret.Add(toothAct);
-            var exoloc_convert = new DentalProcessorControls.ControlHostDialog();
-            ret.Add(exoloc_convert);
-            var nest = new NestingProcessor();
-            ret.Add(nest);
+            ret.Add(new DumpDentalDataProcessor());
+            ret.Add(new DentalProcessorControls.ControlHostDialog());
+            ret.Add(new NestingProcessor());
             _PreloadDentalCADDllsBeforeLoadScene = ret;
             return ret;
         }
