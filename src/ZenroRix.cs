@@ -280,18 +280,18 @@ namespace ZenroRix
         /// </summary>
         public static Window IsToolWindowOpen(ContolType contolType)
         {
-            var toolWindowType = "DentalProcessorControls." + contolType.ToString() + ", DentalProcessorControls";
-            var myType = Type.GetType(toolWindowType);
+            var toolWindowTypeName = "DentalProcessorControls." + contolType.ToString() + ", DentalProcessorControls";
+            var toolWindowType = Type.GetType(toolWindowTypeName);
             // Requires the main window to implement IDentalWindow. If it does not, the "as" cast
             // gives null and the call throws.
-            return (Application.Current.MainWindow as IDentalWindow).IsToolWindowOpen(myType);
+            return (Application.Current.MainWindow as IDentalWindow).IsToolWindowOpen(toolWindowType);
         }
 
         public static bool CloseToolWindow(ContolType contolType)
         {
-            var toolWindowType = "DentalProcessorControls." + contolType.ToString() + ", DentalProcessorControls";
-            var myType = Type.GetType(toolWindowType);
-            return (Application.Current.MainWindow as IDentalWindow).CloseToolWindow(myType);
+            var toolWindowTypeName = "DentalProcessorControls." + contolType.ToString() + ", DentalProcessorControls";
+            var toolWindowType = Type.GetType(toolWindowTypeName);
+            return (Application.Current.MainWindow as IDentalWindow).CloseToolWindow(toolWindowType);
         }
 
         /// <summary>
@@ -302,10 +302,10 @@ namespace ZenroRix
         public static Window CreateAndShowControl(ContolType contolType, Window owningWindow, Viewer viewer)
         {
             DentalToolWindowBase toolWindow = null;
-            var toolWindowType = "DentalProcessorControls." + contolType.ToString() + ", DentalProcessorControls";
-            var myType = Type.GetType(toolWindowType);
+            var toolWindowTypeName = "DentalProcessorControls." + contolType.ToString() + ", DentalProcessorControls";
+            var toolWindowType = Type.GetType(toolWindowTypeName);
             // The same window type is not opened twice. An open instance is reused first.
-            var openToolWindow = (Application.Current.MainWindow as IDentalWindow).IsToolWindowOpen(myType) as DentalToolWindowBase;
+            var openToolWindow = (Application.Current.MainWindow as IDentalWindow).IsToolWindowOpen(toolWindowType) as DentalToolWindowBase;
             if (openToolWindow != null)
             {
                 try
