@@ -1515,11 +1515,9 @@ namespace ZenroRix
                     return null;
                 projectfile = dlg.FileName;
             }
-            var Scene = new Scene();
-            System.Windows.Threading.Dispatcher nd = MainWindow.Dispatcher;
-            var Jaw = new Jaw(nd);
-            var projectFile = projectfile;
-            ErrorReporting.AddSessionEvent("ImportProjectOrJaw(" + projectFile + ")");
+            var scene = new Scene();
+            var jaw = new Jaw(MainWindow.Dispatcher);
+            ErrorReporting.AddSessionEvent("ImportProjectOrJaw(" + projectfile + ")");
 
             List<string> outputOrErrorLines = null;
 
@@ -1527,8 +1525,8 @@ namespace ZenroRix
             {
                 try
                 {
-                    if (Scene != null)
-                        Scene.SetDefaultViewOnStart(false);
+                    if (scene != null)
+                        scene.SetDefaultViewOnStart(false);
 
                     // Like LoadScene, this moves the working directory to the project folder so
                     // relative paths resolve. Errors are ignored.
@@ -1561,10 +1559,10 @@ namespace ZenroRix
                                     {
                                         using (new HourGlassHolder())
                                         {
-                                            var importLines = DentalData.DentalProjectImporter.ImportJaw(Jaw, Scene, projectfile);
-                                            if (Scene != null)
+                                            var importLines = DentalData.DentalProjectImporter.ImportJaw(jaw, scene, projectfile);
+                                            if (scene != null)
                                             {
-                                                foreach (var vo in Scene.ViewerObjects)
+                                                foreach (var vo in scene.ViewerObjects)
                                                 {
                                                     vo.InitMeshAccelerators();
                                                 }
@@ -1575,19 +1573,19 @@ namespace ZenroRix
 
                                 // Scan margins and treatment images are loaded only when the
                                 // import produced teeth.
-                                if (Jaw.Teeth.Count > 0)
-                                    LoadAdditionalProjectData(Scene, Jaw, projectFile);
+                                if (jaw.Teeth.Count > 0)
+                                    LoadAdditionalProjectData(scene, jaw, projectfile);
 
                                 bool anyErrorOccured = false;
-                                var missingMeshsUpper = Jaw.MissingMeshsUpperjaw;
-                                var missingMeshsLower = Jaw.MissingMeshsLowerjaw;
+                                var missingMeshsUpper = jaw.MissingMeshsUpperjaw;
+                                var missingMeshsLower = jaw.MissingMeshsLowerjaw;
 
                                 // Missing meshes are filtered for implant planning mode before the
                                 // user is asked to locate them.
-                                var missingMeshsURest = DentalHelperLib.DentalProjectLoadingHelper.GetMissingMeshsConsideringImplantPlanningMode(Jaw, missingMeshsUpper, false);
-                                var missingMeshsLRest = DentalHelperLib.DentalProjectLoadingHelper.GetMissingMeshsConsideringImplantPlanningMode(Jaw, missingMeshsLower, false);
+                                var missingMeshsURest = DentalHelperLib.DentalProjectLoadingHelper.GetMissingMeshsConsideringImplantPlanningMode(jaw, missingMeshsUpper, false);
+                                var missingMeshsLRest = DentalHelperLib.DentalProjectLoadingHelper.GetMissingMeshsConsideringImplantPlanningMode(jaw, missingMeshsLower, false);
 
-                                DentalHelperLib.DentalProjectLoadingHelper.ShowProjectLoadErrorsAndLoadMissingMeshes(MainWindow, Scene, Jaw, ref anyErrorOccured, outputOrErrorLines, missingMeshsLRest, missingMeshsURest, assumeDisabledGUI: false);
+                                DentalHelperLib.DentalProjectLoadingHelper.ShowProjectLoadErrorsAndLoadMissingMeshes(MainWindow, scene, jaw, ref anyErrorOccured, outputOrErrorLines, missingMeshsLRest, missingMeshsURest, assumeDisabledGUI: false);
                                 break;
                             }
                         default:
@@ -1601,9 +1599,9 @@ namespace ZenroRix
                 {
                     // Parts that were already created are disposed so a failed import does not
                     // hold on to meshes. The Scene itself is not disposed.
-                    if (Jaw != null && Jaw.AllParts.Count > 0)
+                    if (jaw != null && jaw.AllParts.Count > 0)
                     {
-                        foreach (var part in Jaw.AllParts)
+                        foreach (var part in jaw.AllParts)
                         {
                             part.Dispose();
                         }
@@ -1612,11 +1610,11 @@ namespace ZenroRix
                 }
             }
             DentalCADLoadResult ret = new DentalCADLoadResult();
-            ret.LoadedProjectOrSceneFileName = projectFile;
-            ret.Viewer = Scene;
-            if (Jaw != null && Jaw.AllParts.Count > 0)
+            ret.LoadedProjectOrSceneFileName = projectfile;
+            ret.Viewer = scene;
+            if (jaw != null && jaw.AllParts.Count > 0)
             {
-                using (var gs = new DentalProcessorControls.GroupSelector(Scene, Jaw))
+                using (var gs = new DentalProcessorControls.GroupSelector(scene, jaw))
                 {
                     Dictionary<ViewerObject, string> selectableWhenTransparentOrHided = new Dictionary<ViewerObject, string>();
                     ret.GroupSelectorInformation = gs.SelectAllVisibileViewerObjectsWithBackgroundColor(selectableWhenTransparentOrHided);
@@ -1685,17 +1683,16 @@ namespace ZenroRix
             if (string.IsNullOrWhiteSpace(constructionInfoFile) || !File.Exists(constructionInfoFile))
                 return null;
 
-            var Scene = new Scene();
-            System.Windows.Threading.Dispatcher nd = MainWindow.Dispatcher;
-            var Jaw = new Jaw(nd);
+            var scene = new Scene();
+            var jaw = new Jaw(MainWindow.Dispatcher);
             ErrorReporting.AddSessionEvent("LoadConstructionInfo(" + constructionInfoFile + ")");
 
             using (new HourGlassHolder())
             {
                 try
                 {
-                    if (Scene != null)
-                        Scene.SetDefaultViewOnStart(false);
+                    if (scene != null)
+                        scene.SetDefaultViewOnStart(false);
 
                     // if there is a dentalProject next to the file ask whether it should be loaded too
                     string dentalProject = Path.ChangeExtension(constructionInfoFile, ".dentalproject");
@@ -1712,10 +1709,10 @@ namespace ZenroRix
                                 {
                                     using (new HourGlassHolder())
                                     {
-                                        var importLines = DentalData.DentalProjectImporter.ImportJaw(Jaw, Scene, dentalProject);
-                                        if (Scene != null)
+                                        var importLines = DentalData.DentalProjectImporter.ImportJaw(jaw, scene, dentalProject);
+                                        if (scene != null)
                                         {
-                                            foreach (var vo in Scene.ViewerObjects)
+                                            foreach (var vo in scene.ViewerObjects)
                                             {
                                                 vo.InitMeshAccelerators();
                                             }
@@ -1724,21 +1721,21 @@ namespace ZenroRix
                                     }
                                 });
                             bool anyErrorOccured = false;
-                            var missingMeshsURest = DentalHelperLib.DentalProjectLoadingHelper.GetMissingMeshsConsideringImplantPlanningMode(Jaw, Jaw.MissingMeshsUpperjaw, false);
-                            var missingMeshsLRest = DentalHelperLib.DentalProjectLoadingHelper.GetMissingMeshsConsideringImplantPlanningMode(Jaw, Jaw.MissingMeshsLowerjaw, false);
-                            DentalHelperLib.DentalProjectLoadingHelper.ShowProjectLoadErrorsAndLoadMissingMeshes(MainWindow, Scene, Jaw, ref anyErrorOccured, outputOrErrorLines, missingMeshsLRest, missingMeshsURest, assumeDisabledGUI: false);
+                            var missingMeshsURest = DentalHelperLib.DentalProjectLoadingHelper.GetMissingMeshsConsideringImplantPlanningMode(jaw, jaw.MissingMeshsUpperjaw, false);
+                            var missingMeshsLRest = DentalHelperLib.DentalProjectLoadingHelper.GetMissingMeshsConsideringImplantPlanningMode(jaw, jaw.MissingMeshsLowerjaw, false);
+                            DentalHelperLib.DentalProjectLoadingHelper.ShowProjectLoadErrorsAndLoadMissingMeshes(MainWindow, scene, jaw, ref anyErrorOccured, outputOrErrorLines, missingMeshsLRest, missingMeshsURest, assumeDisabledGUI: false);
                         }
                     }
 
-                    DentalProcessorControls.ConstructionInfoVisualizer.VisualizeConstructionInfo(Scene, Jaw, constructionInfoFile, dentalProject);
+                    DentalProcessorControls.ConstructionInfoVisualizer.VisualizeConstructionInfo(scene, jaw, constructionInfoFile, dentalProject);
                 }
                 catch (Exception)
                 {
                     // On failure the created jaw parts are disposed and the exception is rethrown
                     // to the caller.
-                    if (Jaw != null && Jaw.AllParts.Count > 0)
+                    if (jaw != null && jaw.AllParts.Count > 0)
                     {
-                        foreach (var part in Jaw.AllParts)
+                        foreach (var part in jaw.AllParts)
                         {
                             part.Dispose();
                         }
@@ -1748,10 +1745,10 @@ namespace ZenroRix
             }
             DentalCADLoadResult ret = new DentalCADLoadResult();
             ret.LoadedProjectOrSceneFileName = constructionInfoFile;
-            ret.Viewer = Scene;
-            if (Jaw != null && Jaw.AllParts.Count > 0)
+            ret.Viewer = scene;
+            if (jaw != null && jaw.AllParts.Count > 0)
             {
-                using (var gs = new DentalProcessorControls.GroupSelector(Scene, Jaw))
+                using (var gs = new DentalProcessorControls.GroupSelector(scene, jaw))
                 {
                     Dictionary<ViewerObject, string> selectableWhenTransparentOrHided = new Dictionary<ViewerObject, string>();
                     ret.GroupSelectorInformation = gs.SelectAllVisibileViewerObjectsWithBackgroundColor(selectableWhenTransparentOrHided);
