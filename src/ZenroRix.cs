@@ -1470,7 +1470,7 @@ namespace ZenroRix
                         string ex2info = "";
                         var tle = e as TypeLoadException;
                         if (tle != null)
-                            ex2info += "" + Environment.NewLine + " ( " + tle.Message + " ) ";
+                            ex2info += Environment.NewLine + " ( " + tle.Message + " ) ";
                         // A message that mentions "InvalidProductSerialization" replaces any type
                         // load detail with the OEM text, and "?" stands where the customer values
                         // are not known.
