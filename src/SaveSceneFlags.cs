@@ -1,16 +1,13 @@
 using System;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace ZenroRix
 {
-    //Flags
+    /// <summary>
+    /// Each option is its own bit, so several can be combined.
+    /// </summary>
     [Flags]
     public enum SaveSceneFlags
     {
-        /// <summary>
-        /// Each option is its own bit, so several can be combined.
-        /// </summary>
         None = 0,
         AlwaysOverwriteWithoutBackup = 1 << 0,
         AlwaysOverwriteBackupExistingByTimeStamp = 1 << 1,
