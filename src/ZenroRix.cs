@@ -381,7 +381,7 @@ namespace ZenroRix
             // A temporary jaw on the current thread's dispatcher, used only for save checks and
             // SceneFile construction. Its ProjectFile lies under the TEMP setting and is named
             // after this class.
-            Jaw toothProject = new Jaw(System.Windows.Threading.Dispatcher.CurrentDispatcher);
+            Jaw toothProject = new Jaw(Dispatcher.CurrentDispatcher);
             toothProject.ProjectFile = Config.ApplicationSettings.TEMP + typeof(ZenroRix).ToString();
             // Number 0 is created first, so that the jaw has at least one tooth entry before it is
             // used.
